@@ -182,9 +182,24 @@ namespace MiteRen
             var msg_num = arr[3];
             var msg_nickname = arr[4];
             var msg_img = arr[5];
+            e.Result = arr;
         }
         void notification_message_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            var arr = (string[])e.Result;
+            NotifyIcon notifyIcon = new NotifyIcon();
+            notifyIcon.Icon = AppForm.Icon;
+            notifyIcon.Visible = true;
+            notifyIcon.BalloonTipTitle = arr[4] + "(" + arr[3] + ")";
+            notifyIcon.BalloonTipText = arr[2];
+            // Clicking the notification brings the chat window forward.
+            notifyIcon.BalloonTipClicked += (s, ev) =>
+            {
+                AppForm.Show();
+                AppForm.WindowState = FormWindowState.Normal;
+                AppForm.Activate();
+            };
+            notifyIcon.ShowBalloonTip(5000);
         }
 
         private void button1_Click_1(object sender, EventArgs e)
