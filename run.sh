@@ -8,6 +8,7 @@ program=$1
 shift
 case "$program" in
     MiteRen) cd "$top/001_MiteRen/bin/Debug/net48" ;;
+    EvbeNix) cd "$top/002_EvbeNix/bin/Debug/net48" ;;
     *) echo "usage: ./run.sh MiteRen|EvbeNix [arguments]" >&2; exit 2 ;;
 esac
 export MONO_IOMAP=all

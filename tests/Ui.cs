@@ -32,6 +32,7 @@ namespace Tests
                 var watch = new System.Windows.Forms.Timer { Interval = 50 };
                 watch.Tick += (s, e) => CloseShown();
                 watch.Start();
+                Application.ThreadException += (s, e) => { lock (Shown) Shown.Add(e.Exception.ToString()); };
                 foreach (var action in work.GetConsumingEnumerable())
                     action();
             }) { IsBackground = true };
@@ -73,7 +74,7 @@ namespace Tests
 
         public static void WaitFor(Func<bool> condition)
         {
-            Assert.True(Pump(condition, 10000), "timed out; printed:\n" + Printed + "\nshown: " + string.Join(" | ", Shown));
+            Assert.True(Pump(condition, 10000), "timed out; shown: " + string.Join(" | ", Shown));
         }
 
         /// <summary>Hands a CBSMessage to the named browser, as its page script would send it.</summary>

@@ -414,7 +414,7 @@ namespace EvbeNix
 	            	                                       });
 	            }
             }else{
-            	for(var i=0,Len=currentTaskTimer.Count;i<Len;i++){
+            	for(int i=0,Len=currentTaskTimer.Count;i<Len;i++){
         			string Index=(i.ToString());
 	        		returnjson[Index]= serializer.Serialize(new{
 	            	                                       	 	name=currentTaskTimer[i].name,
