@@ -34,7 +34,8 @@ namespace SmileWei.EmbeddedApp
         {
             try
             {
-                AppProcess = Process.Start(new ProcessStartInfo(AppFilenameText_, Arguments) { UseShellExecute = false });
+                // Its standard input is its own, not this program's.
+                AppProcess = Process.Start(new ProcessStartInfo(AppFilenameText_, Arguments) { UseShellExecute = false, RedirectStandardInput = true });
             }
             catch (Exception)
             {

@@ -55,7 +55,9 @@ namespace WeChat
 		public void new_window(string Data)
 		{
 			var data = json.Deserialize<Dictionary<string, object>>(Data);
-			Process.Start(Path.Combine(Directory.GetCurrentDirectory(), "MiteRen.exe"), "\"" + data["url"] + "\" \"" + data["text"] + "\"");
+			// Its standard input is its own, not this program's.
+			Process.Start(new ProcessStartInfo(Path.Combine(Directory.GetCurrentDirectory(), "MiteRen.exe"), "\"" + data["url"] + "\" \"" + data["text"] + "\"")
+			              { UseShellExecute = false, RedirectStandardInput = true });
 		}
 
 		public void download_file(string Data)
