@@ -11,6 +11,12 @@ if [ -n "$need" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
 fi
 dotnet build tests/Tests.csproj -nologo -v q
+# The stand-ins that the tests reach: adb first on PATH, and the outside servers' stand-in as
+# the update server (through http_proxy) and the login service (login_url).
+export PATH="$PWD/stubs:$PATH" http_proxy=http://127.0.0.1:8871 no_proxy=127.0.0.1,localhost ADB_STATE=$(mktemp -d)
+python3 stubs/server/server.py &
+trap 'kill $!' EXIT
+sed -i 's#"login_url":"[^"]*"#"login_url":"http://127.0.0.1:8871"#' tests/bin/Debug/net48/evbenix.json
 runner=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 cd tests/bin/Debug/net48
 export MONO_IOMAP=all
