@@ -20,8 +20,6 @@ sed -i 's#"login_url":"[^"]*"#"login_url":"http://127.0.0.1:8871"#' tests/bin/De
 runner=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 cd tests/bin/Debug/net48
 export MONO_IOMAP=all
-if [ -n "${DISPLAY:-}" ]; then
-    mono "$runner" Tests.dll -noappdomain </dev/null
-else
-    xvfb-run -a mono "$runner" Tests.dll -noappdomain </dev/null
-fi
+if [ -n "${DISPLAY:-}" ]; then x=""; else x="xvfb-run -a"; fi
+$x mono "$runner" Tests.dll -noappdomain </dev/null | tee test-output.txt
+awk -F'[:,] *' '/Total:/ { print $2 - $4 - $6 - $8 " passed, " $4 + $6 " failed, " $8 " skipped" }' test-output.txt

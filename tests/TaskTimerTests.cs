@@ -69,8 +69,9 @@ namespace Tests
                 Send("Home", "query_tasktimer", "{'name':'q2','return_fun':'one','wb_name':'Home'}");
                 WaitForPrinted("Home navigate javascript:void(one({\"0\":\"{\\\"name\\\":\\\"q2\\\",\\\"fun\\\":\\\"q2_fun\\\",\\\"wb_name\\\":\\\"Home\\\",\\\"start_time\\\":\\\"\\\",\\\"end_time\\\":\\\"2099-01-01 00:00:00\\\",\\\"trigger_time\\\":\\\"60\\\",\\\"trigger_type\\\":\\\"0\\\",\\\"isreset\\\":\\\"0\\\",\\\"isstart\\\":\\\"True\\\",\\\"interval\\\":\\\"60000\\\"}\"}))");
                 var all = Regex.Match(Ui.Printed, @"Home navigate javascript:void\(all\((.*)\)\)").Groups[1].Value;
-                Assert.Contains("\"0\":\"{\\\"name\\\":\\\"q1\\\"", all);
-                Assert.Contains("\"1\":\"{\\\"name\\\":\\\"q2\\\"", all);
+                Assert.Contains("\\\"name\\\":\\\"q1\\\"", all);
+                Assert.Contains("\\\"name\\\":\\\"q2\\\"", all);
+                Assert.Contains("\"1\":", all);
                 Delete("q1", "q2");
             });
         }

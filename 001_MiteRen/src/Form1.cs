@@ -200,6 +200,8 @@ namespace MiteRen
                 AppForm.Activate();
             };
             notifyIcon.ShowBalloonTip(5000);
+            // The icon leaves the tray with the window.
+            this.FormClosed += (s, ev) => notifyIcon.Dispose();
         }
 
         private void button1_Click_1(object sender, EventArgs e)

@@ -38,6 +38,9 @@ class Handler(http.server.BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(body)
 
+    def log_message(self, *args):
+        pass
+
     def session(self, skey, pass_ticket, sid=None, uin=None):
         s = sessions.get(skey)
         if s and s["pass_ticket"] == pass_ticket and sid in (None, s["wxsid"]) and uin in (None, s["wxuin"]):
