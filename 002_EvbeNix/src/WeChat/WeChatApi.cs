@@ -91,8 +91,8 @@ namespace WeChat
 		public void setup_pcime(string Data)
 		{
 			var data = json.Deserialize<Dictionary<string, object>>(Data);
-			Adb(Device(Data), "shell ime enable " + data["ime"]);
-			Adb(Device(Data), "shell ime set " + data["ime"]);
+			Adb(data["device"].ToString(), "shell ime enable " + data["ime"]);
+			Adb(data["device"].ToString(), "shell ime set " + data["ime"]);
 		}
 
 		/// <summary>
