@@ -42,10 +42,11 @@ namespace Tests
         {
             WithMainForm(form =>
             {
+                var fun = Regex.Match(data, "return_fun':'(\\w+)").Groups[1].Value;
                 Send("Home", fname, data);
-                WaitForPrinted("Home navigate javascript:void(" + Regex.Match(data, "return_fun':'(\\w+)").Groups[1].Value + "({\"device\":");
+                WaitForPrinted("Home navigate javascript:void(" + fun + "({\"device\":");
                 Assert.Equal(command, LastCommand());
-                Assert.Matches("\"err_code\":0,\"err_msg\":\"" + (command == "devices" ? "List of devices attached" : ""), Ui.Printed);
+                Assert.Matches(fun + @"\(\{""device"":""[^""]*"",""err_code"":0,""err_msg"":""" + (command == "devices" ? "List of devices attached" : ""), Ui.Printed);
             });
         }
 
