@@ -80,6 +80,8 @@ namespace Gecko
 
         public bool NoDefaultContextMenu { get; set; }
         public GeckoDocument Document { get; private set; }
+        /// <summary>The address of the page shown, once it has completed.</summary>
+        public Uri Url { get { return Document.Address; } }
         public event EventHandler<GeckoProgressEventArgs> ProgressChanged;
         public event EventHandler DocumentCompleted;
 

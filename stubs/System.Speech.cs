@@ -4,7 +4,7 @@ using System.Diagnostics;
 
 namespace System.Speech.Synthesis
 {
-    public class SpeechSynthesizer
+    public class SpeechSynthesizer : IDisposable
     {
         public void SetOutputToDefaultAudioDevice()
         {
@@ -16,6 +16,11 @@ namespace System.Speech.Synthesis
             var info = new ProcessStartInfo("espeak-ng", "-- \"" + textToSpeak.Replace("\"", "\\\"") + "\"") { UseShellExecute = false };
             using (var process = Process.Start(info))
                 process.WaitForExit();
+        }
+
+        /// <summary>Nothing is held between calls: each Speak's espeak-ng has ended when it returns.</summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -74,11 +74,11 @@ namespace Tests
         static void NewWebbrowser(string name)
         {
             Send("Home", "new_webbrowser", "{'x':'10','y':'20','w':'300','h':'200','url':'127.0.0.1:9/p','text':'" + name + "','return_fun':'made'}");
-            WaitForPrinted(name + " navigate javascript:void(made({\"webbrowser_name\":\"" + name + "\",\"err_code\":0,\"err_msg\":\"ok\"}))");
+            WaitForPrinted("Home navigate javascript:void(made({\"webbrowser_name\":\"" + name + "\",\"err_code\":0,\"err_msg\":\"ok\"}))");
         }
 
         [Fact]
-        public void NewWebbrowserAddsANamedBrowserThatAnswers()
+        public void NewWebbrowserAddsANamedBrowserAndAnswersThePageThatAsked()
         {
             WithMainForm(form =>
             {
@@ -86,6 +86,12 @@ namespace Tests
                 var browser = (GeckoWebBrowser)form.Controls.Find("b3", false).Single();
                 Assert.Equal(new System.Drawing.Rectangle(10, 20, 300, 200), browser.Bounds);
                 Assert.Contains("b3 navigate 127.0.0.1:9/p", Ui.Printed);
+                // Once its page has completed, a page from another address than Home's commands nothing.
+                Ui.WaitFor(() => form.Controls.Find("geckoWebBrowserProgressBarb3", false).Length == 0);
+                Send("b3", "show_message", "from another address");
+                Send("Home", "show_message", "from Home");
+                Ui.WaitFor(() => Ui.WasShown("from Home"));
+                Assert.False(Ui.WasShown("from another address"));
             });
         }
 

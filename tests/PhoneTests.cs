@@ -78,6 +78,8 @@ namespace Tests
         {
             if (fname.StartsWith("install_"))
                 File.Delete(command.Substring(11));
+            // install_wechat without apk\wechat.json (the build copies it back) still downloads and installs.
+            File.Delete(Path.Combine("apk", "wechat.json"));
             WithMainForm(form =>
             {
                 File.Delete(Path.Combine(Environment.GetEnvironmentVariable("ADB_STATE"), "commands"));

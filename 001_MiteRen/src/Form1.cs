@@ -53,9 +53,9 @@ namespace MiteRen
             if (e.CurrentProgress > 0 && e.MaximumProgress > 0)
             {
                 progressBar.Maximum = Convert.ToInt32(e.MaximumProgress);//进度条的最大值为网页还没下载的数据的长度
-                progressBar.Step = Convert.ToInt32(e.CurrentProgress);//进度条的进度 为当前已经下载网页的数据大小
-                // PerformStep adds Step to Value and stops at Maximum. With Maximum 1000, steps of
-                // 300 then 600 give Value 300, then 900.
+                progressBar.Step = Convert.ToInt32(e.CurrentProgress) - progressBar.Value;//进度条的进度 为当前已经下载网页的数据大小
+                // PerformStep adds Step to Value and stops at Maximum, so the step is what has loaded
+                // since the last event: with Maximum 1000, progress 300 then 600 gives Value 300, then 600.
                 progressBar.PerformStep();//进度条滚动到当前下载数据大小的值
             }
         }
@@ -219,6 +219,7 @@ namespace MiteRen
             ss.SetOutputToDefaultAudioDevice();
             // Speak blocks until speech ends, and the window stays unresponsive during that time.
             ss.Speak(SpeakText);
+            ss.Dispose();
         }
     }
 }

@@ -60,6 +60,7 @@ namespace EvbeNix
 			httpSever.openSever();
 			
 			InitializeComponent();
+			HomeForm=this;
 			Downloadandupdate downloadandupdate = new Downloadandupdate();
 			dynamic EvbeNix_ini= downloadandupdate.Read("evbenix.json");
 			
@@ -140,7 +141,7 @@ namespace EvbeNix
 			HomeForm.Controls.Add(wB);
 			HomeForm.Controls.Remove(progressBar);
 			wB.BringToFront();
-			wB.AddMessageEventListener("CBSMessage",s=>CBSMessage( wB, s));
+			wB.AddMessageEventListener("CBSMessage",s=>{ if(wB.Url.GetLeftPart(UriPartial.Authority)==geckoWebBrowser1.Url.GetLeftPart(UriPartial.Authority)) CBSMessage( wB, s); });
 			
 			wb_cookie = wB.Document.Cookie;
 			
@@ -245,7 +246,7 @@ namespace EvbeNix
                     break;
                     
                 case "new_webbrowser":
-                    new_webbrowser(Fdata);
+                    new_webbrowser(geckoWebBrowser,Fdata);
                     break;
                 case "del_webbrowser":
                     del_webbrowser(this,Fdata);
@@ -529,7 +530,7 @@ namespace EvbeNix
 			{
 				
 				progressBar.Maximum = Convert.ToInt32(e.MaximumProgress);
-				progressBar.Step = Convert.ToInt32(e.CurrentProgress);
+				progressBar.Step = Convert.ToInt32(e.CurrentProgress) - progressBar.Value;
 				progressBar.PerformStep();
 			}
 			
@@ -579,7 +580,7 @@ namespace EvbeNix
 			WebBrowser.NoDefaultContextMenu=false;
 		}
 
-		private void new_webbrowser(String Data)  {  
+		private void new_webbrowser(String wbName,String Data)  {  
 			var json = new JavaScriptSerializer();
             var data = json.Deserialize<Dictionary<string, object>>(Data);
             int x =int.Parse((data["x"].ToString()));
@@ -638,7 +639,10 @@ namespace EvbeNix
 			Dictionary<string,Object> jsonResult = json.Deserialize<Dictionary<string, object>>(jsonObject);
 			
             
-			wechatapi.ExecuteScript(geckoWebBrowser,(return_fun), jsonResult);
+			Control[] controls = HomeForm.Controls.Find(wbName,false);
+			if(controls.Count()>0){
+				wechatapi.ExecuteScript((Gecko.GeckoWebBrowser)controls[0],(return_fun), jsonResult);
+			}
 			
 		}
 		
@@ -708,6 +712,7 @@ namespace EvbeNix
 	            Gecko.GeckoWebBrowser geckoWebBrowser=(Gecko.GeckoWebBrowser)controls[0];
 	            
 				this.Controls.Remove(geckoWebBrowser);
+				geckoWebBrowser.Dispose();
             }
             
             String return_fun=(data["return_fun"].ToString());
@@ -741,6 +746,7 @@ namespace EvbeNix
 				foreach (WeChat.TransparentPanel control in controls)
 				{
 					this.Controls.Remove(control);
+					control.Dispose();
 				}
 			}
 			Control[] controlswb = this.Controls.Find("MobileFormBoxWB",false);
@@ -748,6 +754,7 @@ namespace EvbeNix
 				foreach (Gecko.GeckoWebBrowser control in controlswb)
 				{
 					this.Controls.Remove(control);
+					control.Dispose();
 				}
 			}
 		}

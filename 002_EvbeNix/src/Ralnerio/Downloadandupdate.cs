@@ -127,6 +127,7 @@ namespace Ralnerio
                         lblStatus_filename= "正在下载:" + dicJson["name"].ToString() + "最新版本" + " V" + dicJson["version"].ToString();
                         String tmpPath = Directory.GetCurrentDirectory()+"\\tmp\\";
                         String fullPath = tmpPath + "Ralnerio_setup.exe";
+                        Directory.CreateDirectory(tmpPath);
                         clientD.DownloadFile(fileurl, fullPath);
                         Process.Start(fullPath);
                         Environment.Exit(0);
@@ -139,7 +140,7 @@ namespace Ralnerio
                 }
                 catch(Exception ex)
                 {
-
+                    MessageBox.Show("下载失败！" + ex.ToString());
                 }
             }
         }
@@ -184,12 +185,12 @@ namespace Ralnerio
                 {
                     lblStatus_filename = "正在更新:" + dicJson["name"].ToString() + " V"+ dicJson["version"].ToString();
                     clientD.Encoding = System.Text.Encoding.UTF8;
-                    clientD.DownloadFile(down_versionurl, down_version);
                     clientD.DownloadFile(fileurl, file);
+                    clientD.DownloadFile(down_versionurl, down_version);
                 }
                 catch(Exception ex)
                 {
-
+                    MessageBox.Show("下载失败！" + ex.ToString());
                 }
             }
         }
@@ -259,7 +260,7 @@ namespace Ralnerio
         public dynamic Read(String path)
         {
             JavaScriptSerializer serializer = new JavaScriptSerializer();
-            var json = serializer.Serialize(new { data = "" });
+            var json = serializer.Serialize(new { data = "", version = "" });
             Dictionary<string, dynamic> dicJson;
             try
             {
