@@ -639,10 +639,7 @@ namespace EvbeNix
 			Dictionary<string,Object> jsonResult = json.Deserialize<Dictionary<string, object>>(jsonObject);
 			
             
-			Control[] controls = HomeForm.Controls.Find(wbName,false);
-			if(controls.Count()>0){
-				wechatapi.ExecuteScript((Gecko.GeckoWebBrowser)controls[0],(return_fun), jsonResult);
-			}
+			wechatapi.Answer(HomeForm,wbName,(return_fun), jsonResult);
 			
 		}
 		
