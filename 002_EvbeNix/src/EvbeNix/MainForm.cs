@@ -40,7 +40,7 @@ namespace EvbeNix
         	private string CBSMessage_s = "";
 		
 		
-        private static List<TaskTimer> currentTaskTimer = new List<TaskTimer>();
+        private static List<TaskTimer> taskTimers = new List<TaskTimer>();
 		
 		private Form HomeForm = new Form();
 		private WeChatApi wechatapi = new WeChatApi();
@@ -74,9 +74,9 @@ namespace EvbeNix
 			
 			
 			
-		    string PID =System.DateTime.Now.ToString("yyyyMMddHHmmss");
+		    string profileName =System.DateTime.Now.ToString("yyyyMMddHHmmss");
 			string profilePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-			                                            System.IO.Path.Combine("Geckofx", PID));
+			                                            System.IO.Path.Combine("Geckofx", profileName));
 			if (!System.IO.Directory.Exists(profilePath))
 				System.IO.Directory.CreateDirectory(profilePath);
 			
@@ -111,8 +111,8 @@ namespace EvbeNix
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None; 
 			
 			this.TopLevel = true;
-			this.Load +=new System.EventHandler (this.Form1_Load);
-			this.SizeChanged +=new EventHandler(this.Form1_SizeChanged);
+			this.Load +=new System.EventHandler (this.MainForm_Load);
+			this.SizeChanged +=new EventHandler(this.MainForm_SizeChanged);
 			
 			WebBrowser=geckoWebBrowser1;
 			
@@ -190,7 +190,7 @@ namespace EvbeNix
         {
             
             string[] str = (string[])e.Result;
-            string geckoWebBrowser = str[0];
+            string wbName = str[0];
             string Fname=str[1];
             string Fdata=str[2];
             
@@ -200,25 +200,25 @@ namespace EvbeNix
                     showMessage(Fdata);
                     break;
                 case "install_apk":
-                    wechatapi.install_apk(this,geckoWebBrowser,Fdata);
+                    wechatapi.install_apk(this,wbName,Fdata);
                     break;
                 case "uninstall_apk":
-                    wechatapi.uninstall_apk(this,geckoWebBrowser,Fdata);
+                    wechatapi.uninstall_apk(this,wbName,Fdata);
                     break;
                 case "install_wechat":
                     wechatapi.install_wechat(Fdata);
                     break;
                 case "set_phone_msg":
-                    wechatapi.set_phone_msg(this,geckoWebBrowser,Fdata);
+                    wechatapi.set_phone_msg(this,wbName,Fdata);
                     break;
                 case "cleaned_phone_file":
-                    wechatapi.cleaned_phone_file(this,geckoWebBrowser,Fdata);
+                    wechatapi.cleaned_phone_file(this,wbName,Fdata);
                     break;
                 case "set_phone_operation":
-                    wechatapi.set_phone_operation(this,geckoWebBrowser,Fdata);
+                    wechatapi.set_phone_operation(this,wbName,Fdata);
                     break;
                 case "set_phone_ui_operation":
-                    wechatapi.set_phone_ui_operation(this,geckoWebBrowser,Fdata);
+                    wechatapi.set_phone_ui_operation(this,wbName,Fdata);
                     break;
                 case "install_pcime":
                     wechatapi.install_pcime(Fdata);
@@ -246,29 +246,29 @@ namespace EvbeNix
                     break;
                     
                 case "new_webbrowser":
-                    new_webbrowser(geckoWebBrowser,Fdata);
+                    new_webbrowser(wbName,Fdata);
                     break;
                 case "del_webbrowser":
                     del_webbrowser(this,Fdata);
                     break;
                 case "set_webbrowser":
-                    set_webbrowser(this,geckoWebBrowser,Fdata);
+                    set_webbrowser(this,wbName,Fdata);
                     break;
                 case "new_phone_screen_view":
-                    wechatapi.new_phone_screen_view(this,geckoWebBrowser,Fdata);
+                    wechatapi.new_phone_screen_view(this,wbName,Fdata);
                     break;
                 case "set_phone_screen_view":
-                    wechatapi.set_phone_screen_view(this,geckoWebBrowser,Fdata);
+                    wechatapi.set_phone_screen_view(this,wbName,Fdata);
                     break;
                     
                 case "open_app":
-                    wechatapi.open_app(this,geckoWebBrowser,Fdata);
+                    wechatapi.open_app(this,wbName,Fdata);
                     break;
                 case "stop_app":
-                    wechatapi.stop_app(this,geckoWebBrowser,Fdata);
+                    wechatapi.stop_app(this,wbName,Fdata);
                     break;
                 case "reboot":
-                    wechatapi.reboot(this,geckoWebBrowser,Fdata);
+                    wechatapi.reboot(this,wbName,Fdata);
                     break;
                 case "open_devicemanager_execute":
                     wechatapi.open_DeviceManager_Execute();
@@ -354,11 +354,11 @@ namespace EvbeNix
 			string trigger_time=data["trigger_time"].ToString();
 			string isreset = data["isreset"].ToString();
 			
-            TaskTimer currentTaskTimer_ = currentTaskTimer.Find(x => x.name == Name);
-            if(currentTaskTimer_==null){
+            TaskTimer currentTaskTimer = taskTimers.Find(x => x.name == Name);
+            if(currentTaskTimer==null){
             	if(trigger_time!=""&&trigger_time!="0"){
             		TaskTimer taskTimer=new TaskTimer(form, WB_name,  Fun, Name,  start_time,  end_time,  trigger_type,  trigger_time, isreset);
-            		currentTaskTimer.Add(taskTimer);
+            		taskTimers.Add(taskTimer);
             	}else{
            			MessageBox.Show("执行时间不能为空，定时器名称："+Name);
             	}
@@ -396,38 +396,38 @@ namespace EvbeNix
 	        var serializer = new JavaScriptSerializer();
 	        
             if(Name!=""){
-	            TaskTimer currentTaskTimer_ = currentTaskTimer.Find(x => x.name == Name);
+	            TaskTimer currentTaskTimer = taskTimers.Find(x => x.name == Name);
 	            
 	            
-	            if(currentTaskTimer_!=null){
+	            if(currentTaskTimer!=null){
 	            	string Index="0";
 	            	returnjson[Index]= serializer.Serialize(new{
-	            	                                       	 	name=currentTaskTimer_.name,
-	            	                                       		 fun=currentTaskTimer_.fun,
-	            	                                       		 wb_name=currentTaskTimer_.WB_name,
-	            	                                       		 start_time=currentTaskTimer_.start_time.ToString(),
-	            	                                       		 end_time=currentTaskTimer_.end_time.ToString(),
-	            	                                       		 trigger_time=currentTaskTimer_.trigger_time,
-																 trigger_type=currentTaskTimer_.trigger_type.ToString(),
-																 isreset=currentTaskTimer_.isreset.ToString(),
-																 isstart=currentTaskTimer_.isstart.ToString(),
-																 interval=currentTaskTimer_.interval.ToString()
+	            	                                       	 	name=currentTaskTimer.name,
+	            	                                       		 fun=currentTaskTimer.fun,
+	            	                                       		 wb_name=currentTaskTimer.WB_name,
+	            	                                       		 start_time=currentTaskTimer.start_time.ToString(),
+	            	                                       		 end_time=currentTaskTimer.end_time.ToString(),
+	            	                                       		 trigger_time=currentTaskTimer.trigger_time,
+																 trigger_type=currentTaskTimer.trigger_type.ToString(),
+																 isreset=currentTaskTimer.isreset.ToString(),
+																 isstart=currentTaskTimer.isstart.ToString(),
+																 interval=currentTaskTimer.interval.ToString()
 	            	                                       });
 	            }
             }else{
-            	for(int i=0,Len=currentTaskTimer.Count;i<Len;i++){
+            	for(int i=0,Len=taskTimers.Count;i<Len;i++){
         			string Index=(i.ToString());
 	        		returnjson[Index]= serializer.Serialize(new{
-	            	                                       	 	name=currentTaskTimer[i].name,
-	            	                                       		fun=currentTaskTimer[i].fun,
-	            	                                       		wb_name=currentTaskTimer[i].WB_name,
-	            	                                       		start_time=currentTaskTimer[i].start_time.ToString(),
-	            	                                       		end_time=currentTaskTimer[i].end_time.ToString(),
-	            	                                       		trigger_time=currentTaskTimer[i].trigger_time,
-																trigger_type=currentTaskTimer[i].trigger_type.ToString(),
-																isreset=currentTaskTimer[i].isreset.ToString(),
-															 	isstart=currentTaskTimer[i].isstart.ToString(),
-															 	interval=currentTaskTimer[i].interval.ToString()
+	            	                                       	 	name=taskTimers[i].name,
+	            	                                       		fun=taskTimers[i].fun,
+	            	                                       		wb_name=taskTimers[i].WB_name,
+	            	                                       		start_time=taskTimers[i].start_time.ToString(),
+	            	                                       		end_time=taskTimers[i].end_time.ToString(),
+	            	                                       		trigger_time=taskTimers[i].trigger_time,
+																trigger_type=taskTimers[i].trigger_type.ToString(),
+																isreset=taskTimers[i].isreset.ToString(),
+															 	isstart=taskTimers[i].isstart.ToString(),
+															 	interval=taskTimers[i].interval.ToString()
 	            	                                       	 });
             	}
             }
@@ -454,10 +454,10 @@ namespace EvbeNix
             
             String name=data["name"].ToString();
             
-            TaskTimer currentTaskTimer_ = currentTaskTimer.Find(x => x.name == name);
-            if(currentTaskTimer_!=null){
-            	currentTaskTimer_.stop();
-            	currentTaskTimer.Remove(currentTaskTimer_);
+            TaskTimer currentTaskTimer = taskTimers.Find(x => x.name == name);
+            if(currentTaskTimer!=null){
+            	currentTaskTimer.stop();
+            	taskTimers.Remove(currentTaskTimer);
             }
         }
         public void DebugMsg(string text)
@@ -540,7 +540,7 @@ namespace EvbeNix
 		
 
 		 
-		private void Form1_SizeChanged(object sender, EventArgs e)
+		private void MainForm_SizeChanged(object sender, EventArgs e)
 		{ 
 			if (this.WindowState == FormWindowState.Minimized)
 			{
@@ -550,7 +550,7 @@ namespace EvbeNix
 		
 		 
 		
-		private void Form1_Load(object sender, EventArgs e)
+		private void MainForm_Load(object sender, EventArgs e)
 		{
 			
 			
@@ -591,9 +591,9 @@ namespace EvbeNix
             String text=(data["text"].ToString());
             
             
-            string PID =System.DateTime.Now.ToString("yyyyMMddHHmmss");
+            string profileName =System.DateTime.Now.ToString("yyyyMMddHHmmss");
 			string profilePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-			                                            System.IO.Path.Combine("Geckofx", PID));
+			                                            System.IO.Path.Combine("Geckofx", profileName));
 			if (!System.IO.Directory.Exists(profilePath))
 				System.IO.Directory.CreateDirectory(profilePath);
 			
@@ -835,23 +835,23 @@ namespace EvbeNix
             string return_webbrowser_name=data["return_webbrowser_name"].ToString();
             string name=data["text"].ToString();
             
-            SmileWei.EmbeddedApp.AppContainer tPanel =new SmileWei.EmbeddedApp.AppContainer(false);
+            SmileWei.EmbeddedApp.AppContainer appContainer =new SmileWei.EmbeddedApp.AppContainer(false);
 			
             
-			tPanel.Width=w;
-			tPanel.Height=h;
-			tPanel.Text=name;
-			tPanel.Name=name;
-			tPanel.Location = new System.Drawing.Point(x, y);
+			appContainer.Width=w;
+			appContainer.Height=h;
+			appContainer.Text=name;
+			appContainer.Name=name;
+			appContainer.Location = new System.Drawing.Point(x, y);
 			
 			
-			HomeForm.Controls.Add(tPanel);
+			HomeForm.Controls.Add(appContainer);
 			
-			tPanel.AppFilename ="MiteRen.exe";
-			tPanel.Arguments="wx.qq.com "+name+"";
-			tPanel.AppProcess =null;
+			appContainer.AppFilename ="MiteRen.exe";
+			appContainer.Arguments="wx.qq.com "+name+"";
+			appContainer.AppProcess =null;
 			
-			tPanel.BringToFront();
+			appContainer.BringToFront();
 			
 			string return_fun=data["return_fun"].ToString();
 			
@@ -864,8 +864,8 @@ namespace EvbeNix
 			Dictionary<string,Object> jsonResult = json.Deserialize<Dictionary<string, object>>(jsonObject);
 			
 			
-			tPanel.Start();
-			if (!tPanel.IsStarted)
+			appContainer.Start();
+			if (!appContainer.IsStarted)
 			{
 				jsonResult["err_code"]=1;
 				jsonResult["err_msg"]="失败";
@@ -952,11 +952,11 @@ namespace EvbeNix
 			if(controls.Count()>0){
 				
            		
-				SmileWei.EmbeddedApp.AppContainer geckoWebBrowser=(SmileWei.EmbeddedApp.AppContainer)controls[0];
+				SmileWei.EmbeddedApp.AppContainer appContainer=(SmileWei.EmbeddedApp.AppContainer)controls[0];
 				
-				geckoWebBrowser.Stop();
+				appContainer.Stop();
 				
-				this.Controls.Remove(geckoWebBrowser);
+				this.Controls.Remove(appContainer);
 				
 			}
 			
