@@ -393,15 +393,13 @@ namespace EvbeNix
             string WB_name = data["wb_name"].ToString();
            
             Dictionary<string,object> returnjson=new Dictionary<string,object>();
-	        var serializer = new JavaScriptSerializer();
 	        
             if(Name!=""){
 	            TaskTimer currentTaskTimer = taskTimers.Find(x => x.name == Name);
 	            
 	            
 	            if(currentTaskTimer!=null){
-	            	string Index="0";
-	            	returnjson[Index]= serializer.Serialize(new{
+	            	returnjson["0"]= json.Serialize(new{
 	            	                                       	 	name=currentTaskTimer.name,
 	            	                                       		 fun=currentTaskTimer.fun,
 	            	                                       		 wb_name=currentTaskTimer.WB_name,
@@ -416,8 +414,7 @@ namespace EvbeNix
 	            }
             }else{
             	for(int i=0,Len=taskTimers.Count;i<Len;i++){
-        			string Index=(i.ToString());
-	        		returnjson[Index]= serializer.Serialize(new{
+	        		returnjson[i.ToString()]= json.Serialize(new{
 	            	                                       	 	name=taskTimers[i].name,
 	            	                                       		fun=taskTimers[i].fun,
 	            	                                       		wb_name=taskTimers[i].WB_name,
@@ -484,9 +481,9 @@ namespace EvbeNix
                 Debugform.Width = DebugformtextBox.Width + 15;
                 Debugform.Height = DebugformtextBox.Height + 15;
 
-                DebugformtextBox.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom)
-                    | AnchorStyles.Left)
-                    | AnchorStyles.Right)) ;
+                DebugformtextBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom
+                    | AnchorStyles.Left
+                    | AnchorStyles.Right;
 
             }
             
@@ -628,9 +625,8 @@ namespace EvbeNix
 			
 			string return_fun=data["return_fun"].ToString();
 			
-			JavaScriptSerializer serializer1 = new JavaScriptSerializer();
 			//使用JS将JS类型的对象，序列化为JSON字符串 
-			string jsonObject = serializer1.Serialize(new { 
+			string jsonObject = json.Serialize(new { 
 			   	 	              //这是使用了匿名类型，等同于js中的{},省略了类名.事实上这应该
 			   	 	              //使用类来完成
 							      	webbrowser_name = text,
@@ -660,8 +656,7 @@ namespace EvbeNix
             
             String return_fun=data["return_fun"].ToString();
             
-			JavaScriptSerializer serializer1 = new JavaScriptSerializer();
-			string jsonObject = serializer1.Serialize(new { 
+			string jsonObject = json.Serialize(new { 
 							      	webbrowser_name = text,
 							      	err_code = 0, 
 							      	err_msg="ok"});
@@ -716,8 +711,7 @@ namespace EvbeNix
             
             
             
-			JavaScriptSerializer serializer1 = new JavaScriptSerializer();
-			string jsonObject = serializer1.Serialize(new { 
+			string jsonObject = json.Serialize(new { 
 			   	 	              	webbrowser_name = text,
 			   	 	              	err_code = 0, 
 							      	err_msg="ok"});
@@ -737,7 +731,6 @@ namespace EvbeNix
 		
 		public void del_mobileformbox()  {
 			
-			Int32 Controlscount= this.Controls.Count;
 			Control[] controls = this.Controls.Find("MobileFormBox",false);
 			if(controls.Count()>0){
 				foreach (WeChat.TransparentPanel control in controls)
@@ -794,10 +787,10 @@ namespace EvbeNix
 		{
 			
 			
-			WeChat.TransparentPanel tPanel =new WeChat.TransparentPanel();;
-			tPanel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
-					| System.Windows.Forms.AnchorStyles.Left)
-					| System.Windows.Forms.AnchorStyles.Right));
+			WeChat.TransparentPanel tPanel =new WeChat.TransparentPanel();
+			tPanel.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom
+					| System.Windows.Forms.AnchorStyles.Left
+					| System.Windows.Forms.AnchorStyles.Right;
 				
 			tPanel.Location = new System.Drawing.Point(x, y);
 			tPanel.Name = "MobileFormBox";
@@ -857,8 +850,7 @@ namespace EvbeNix
 			
 			
 			
-			JavaScriptSerializer serializer1 = new JavaScriptSerializer();
-			string jsonObject = serializer1.Serialize(new { 
+			string jsonObject = json.Serialize(new { 
 							      	wechatbox_name = name,
 							      	err_code = 0, err_msg="ok"});
 			Dictionary<string,Object> jsonResult = json.Deserialize<Dictionary<string, object>>(jsonObject);
@@ -898,8 +890,7 @@ namespace EvbeNix
             String return_webbrowser_name=data["return_webbrowser_name"].ToString();
             
 			
-			JavaScriptSerializer serializer1 = new JavaScriptSerializer();
-			string jsonObject = serializer1.Serialize(new { 
+			string jsonObject = json.Serialize(new { 
 			   	 	              //这是使用了匿名类型，等同于js中的{},省略了类名.事实上这应该
 			   	 	              //使用类来完成
 							      	wechatbox_name = text,
@@ -965,8 +956,7 @@ namespace EvbeNix
             
             
             
-			JavaScriptSerializer serializer1 = new JavaScriptSerializer();
-			string jsonObject = serializer1.Serialize(new { 
+			string jsonObject = json.Serialize(new { 
 			   	 	              	wechatbox_name = text,
 			   	 	              	err_code = 0, 
 							      	err_msg="ok"});
