@@ -21,13 +21,12 @@ namespace Ralnerio
         {
             try
             {
-                WebClient clientA = null;
-                clientA = new WebClient();
+                WebClient clientA = new WebClient();
                 Console.WriteLine(clientA);
                 clientA.Encoding = System.Text.Encoding.UTF8;
-                String giA = clientA.OpenRead(www);
+                String manifestJson = clientA.OpenRead(www);
                 JavaScriptSerializer serializerA = new JavaScriptSerializer();
-                Dictionary<string, dynamic> dicJsonV = serializerA.Deserialize<Dictionary<string, dynamic>>(giA);
+                Dictionary<string, dynamic> dicJsonV = serializerA.Deserialize<Dictionary<string, dynamic>>(manifestJson);
                 String down_versionurl = "";
                 String down_version = "";
                 String fileurl = "";
@@ -66,13 +65,12 @@ namespace Ralnerio
         {
             try
             {
-                WebClient clientA = null;
-                clientA = new WebClient();
+                WebClient clientA = new WebClient();
                 Console.WriteLine(clientA);
                 clientA.Encoding = System.Text.Encoding.Default;
-                String giA = clientA.OpenRead(www);
+                String manifestJson = clientA.OpenRead(www);
                 JavaScriptSerializer serializerA = new JavaScriptSerializer();
-                Dictionary<string, dynamic> dicJsonV = serializerA.Deserialize<Dictionary<string, dynamic>>(giA);
+                Dictionary<string, dynamic> dicJsonV = serializerA.Deserialize<Dictionary<string, dynamic>>(manifestJson);
                 String down_versionurl = "";
                 String down_version = "";
                 String fileurl = "";
@@ -114,15 +112,15 @@ namespace Ralnerio
             WebClient clientD = new WebClient();
             clientD.DownloadProgressChanged += new WebClientDownloadEvent(DownloadProgressChanged);
             clientD.Encoding = System.Text.Encoding.UTF8;
-            String giD = clientD.OpenRead(down_versionurl);
+            String versionJson = clientD.OpenRead(down_versionurl);
             JavaScriptSerializer serializerD = new JavaScriptSerializer();
-            Dictionary<string, dynamic> dicJson = serializerD.Deserialize<Dictionary<string, dynamic>>(giD);
+            Dictionary<string, dynamic> dicJson = serializerD.Deserialize<Dictionary<string, dynamic>>(versionJson);
             dynamic jsonV = Read(down_version);
             if (jsonV["version"].ToString() != dicJson["version"].ToString())
             {
                 try {
-                    DialogResult diaList = MessageBox.Show("请下载"+ dicJson["name"].ToString() + "最新版本" + dicJson["version"].ToString() + "\n升级说明："+ dicJson["explain"].ToString(), "升级提示！", MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
-                    if (diaList == DialogResult.OK)
+                    DialogResult dialogResult = MessageBox.Show("请下载"+ dicJson["name"].ToString() + "最新版本" + dicJson["version"].ToString() + "\n升级说明："+ dicJson["explain"].ToString(), "升级提示！", MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
+                    if (dialogResult == DialogResult.OK)
                     {
                         lblStatus_filename= "正在下载:" + dicJson["name"].ToString() + "最新版本" + " V" + dicJson["version"].ToString();
                         String tmpPath = Directory.GetCurrentDirectory()+"\\tmp\\";
@@ -148,9 +146,9 @@ namespace Ralnerio
         private void DownloadProgressChanged(object sender, DownloadEventArgs e)
         {
             double receive = Math.Round((double)e.receiveSpeed / 1024);
-            String AllPath = string.Format("{0} ", (e.totalBytes / 1048576));
-            String ThisFileSize = string.Format("{0} ", (e.bytesReceived / 1048576));
-            lblStatus = lblStatus_filename + " " + ThisFileSize + "/" + AllPath + "M (" + receive + "kb/s)";
+            String TotalSize = string.Format("{0} ", e.totalBytes / 1048576);
+            String ThisFileSize = string.Format("{0} ", e.bytesReceived / 1048576);
+            lblStatus = lblStatus_filename + " " + ThisFileSize + "/" + TotalSize + "M (" + receive + "kb/s)";
         }
 
         /// <summary>
@@ -175,9 +173,9 @@ namespace Ralnerio
             WebClient clientD = new WebClient();
             clientD.Encoding = System.Text.Encoding.UTF8;
             clientD.DownloadProgressChanged += new WebClientDownloadEvent(DownloadProgressChanged);
-            String giD = clientD.OpenRead(down_versionurl);
+            String versionJson = clientD.OpenRead(down_versionurl);
             JavaScriptSerializer serializerD = new JavaScriptSerializer();
-            Dictionary<string, dynamic> dicJson = serializerD.Deserialize<Dictionary<string, dynamic>>(giD);
+            Dictionary<string, dynamic> dicJson = serializerD.Deserialize<Dictionary<string, dynamic>>(versionJson);
             dynamic jsonV = Read(down_version);
             if (jsonV["version"].ToString() != dicJson["version"].ToString())
             {
@@ -264,7 +262,7 @@ namespace Ralnerio
             Dictionary<string, dynamic> dicJson;
             try
             {
-                StreamReader reader = new StreamReader(@path, System.Text.Encoding.Default);
+                StreamReader reader = new StreamReader(path, System.Text.Encoding.Default);
                 json = reader.ReadLine();
                 reader.Close();
                 reader.Dispose();
