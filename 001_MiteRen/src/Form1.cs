@@ -174,18 +174,11 @@ namespace MiteRen
 
         void notification_message_DoWork(object sender, DoWorkEventArgs e)
         {
-            // The indexes must match the array order built in notification_message.
-            var arr = (string[])e.Argument;
-            var user_head_url = arr[0];
-            var user_nickname = arr[1];
-            var msg_text = arr[2];
-            var msg_num = arr[3];
-            var msg_nickname = arr[4];
-            var msg_img = arr[5];
-            e.Result = arr;
+            e.Result = e.Argument;
         }
         void notification_message_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // The indexes must match the array order built in notification_message.
             var arr = (string[])e.Result;
             NotifyIcon notifyIcon = new NotifyIcon();
             notifyIcon.Icon = AppForm.Icon;

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace MiteRen
@@ -14,7 +13,7 @@ namespace MiteRen
         {
             string UrlStr = "";
             string FormText = "";
-            if(Enumerable.Count(args)> 0)
+            if(args.Length > 0)
             {
                 UrlStr = args[0];
                 // The first argument is the address and the second the title. The title defaults

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace EvbeNix
@@ -13,7 +12,7 @@ namespace EvbeNix
 		static void Main(string[] args)
 		{
 			string UrlStr = "";
-			if(Enumerable.Count(args)> 0)
+			if(args.Length > 0)
 			{
 				UrlStr = args[0];
 			}
